@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using VelraTro.Model;
 using VelraTro.Security.Hardware.Acrel;
+using MQTTnet;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Microsoft.Extensions.DependencyInjection
@@ -13,6 +14,20 @@ namespace Microsoft.Extensions.DependencyInjection
     /// </summary>
     public static class ServiceCollectionExtensions
     {
+        /// <summary>
+        /// Registers the MQTT client and the services of this assembly as singletons.
+        /// </summary>
+        public static IServiceCollection AddAcrel(this IServiceCollection services)
+        {
+            services.AddSingleton<MqttClientFactory>();
+            services.AddSingleton<IMQTTClient, MQTTClient>();
+            foreach (var type in ThisTypes())
+            {
+                services.AddSingleton(type);
+            }
+            return services;
+        }
+
         private static Assembly _thisAssembly;
         private static Assembly ThisAssembly
         {

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using VelraTro.Json;
 using MQTTnet;
-using MQTTnet.Client;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -51,10 +51,12 @@ namespace VelraTro.Security.Hardware.Acrel
         /// <param name="appLifetime">应用程序生命周期</param>
         /// <param name="factory">MQTTnet客户端工厂</param>
         /// <param name="logger">日志记录器</param>
-        public MQTTClient(IHostApplicationLifetime appLifetime, MqttFactory factory, ILogger<MQTTClient> logger)
+        /// <param name="configuration">配置（Mqtt:Host 为服务器地址）</param>
+        public MQTTClient(IHostApplicationLifetime appLifetime, MqttClientFactory factory, ILogger<MQTTClient> logger,
+            IConfiguration configuration)
         {
-            // The broker endpoint and client options are fixed here, so a different broker needs a
-            // code change.
+            // The broker host comes from the setting Mqtt:Host, with the address below as its
+            // default; the port and client options are fixed here.
             _appLifetime = appLifetime;
             _logger = logger;
             // The client starts unconnected; the first publish, subscribe or unsubscribe connects
@@ -63,7 +65,7 @@ namespace VelraTro.Security.Hardware.Acrel
 
             // 构建MQTT连接选项
             _options = new MqttClientOptionsBuilder()
-                .WithTcpServer("203.0.113.10", 30001, AddressFamily.Unspecified)
+                .WithTcpServer(configuration["Mqtt:Host"] ?? "203.0.113.10", 30001, AddressFamily.Unspecified)
                 .WithClientId($"RenneVik.Acrel.{Guid.NewGuid():N}")
                 .WithCleanSession(true)
                 .WithKeepAlivePeriod(TimeSpan.FromMinutes(5))
@@ -193,9 +195,9 @@ namespace VelraTro.Security.Hardware.Acrel
                         Reason = MqttClientDisconnectOptionsReason.NormalDisconnection
                     };
 
-                    // Blocks until the disconnect finishes; stopping the application cancels the
-                    // wait.
-                    _client.DisconnectAsync(disconnectOptions, _appLifetime.ApplicationStopping)
+                    // Blocks until the disconnect finishes; the stopping token is already cancelled
+                    // here, so none is passed.
+                    _client.DisconnectAsync(disconnectOptions, CancellationToken.None)
                         .GetAwaiter().GetResult();
                 }
 

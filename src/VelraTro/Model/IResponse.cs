@@ -1,0 +1,9 @@
+namespace VelraTro.Model
+{
+    /// <summary>
+    /// Marks a message that a device sends.
+    /// </summary>
+    public interface IResponse
+    {
+    }
+}
