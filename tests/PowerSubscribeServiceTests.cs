@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using VelraTro.Security.Hardware.Acrel.Services;
 using VelraTro.Security.Model;
@@ -28,12 +29,14 @@ namespace VelraTro.Security.Hardware.Acrel.Tests
         public ConcurrentQueue<string> Connected { get; } = new();
         public ConcurrentDictionary<string, MqttClientDisconnectType> Disconnected { get; } = new();
         public ConcurrentQueue<string> Published { get; } = new();
+        public ConcurrentQueue<string> Subscribed { get; } = new();
 
         public Task InitializeAsync()
         {
             Server.ClientConnectedAsync += e => { Connected.Enqueue(e.ClientId); return Task.CompletedTask; };
             Server.ClientDisconnectedAsync += e => { Disconnected[e.ClientId] = e.DisconnectType; return Task.CompletedTask; };
             Server.InterceptingPublishAsync += e => { Published.Enqueue(e.ApplicationMessage.Topic); return Task.CompletedTask; };
+            Server.ClientSubscribedTopicAsync += e => { Subscribed.Enqueue(e.TopicFilter.Topic); return Task.CompletedTask; };
             return Server.StartAsync();
         }
 
@@ -115,6 +118,12 @@ namespace VelraTro.Security.Hardware.Acrel.Tests
             Assert.True(await EventuallyAsync(() => Rows(sql).Count > 0));
             var row = Assert.Single(Rows(sql));
             Assert.Equal(new object[] { "data-1", 0.25, 1200.5, "2026-12-13 10:00:00" }, row);
+
+            // A write that fails is logged, and the messages after it are still handled
+            Rows("DROP TABLE PowerItem");
+            await _broker.SendAsync("/gw/acrelHW/AWT100/data/data-1", "{\"time\":\"2026-12-13 10:01:00\",\"P\":1}");
+            await _broker.SendAsync("/gw/acrelHW/AWT100/login/data-1", "{\"time\":\"2026-12-13 10:01:00\"}");
+            Assert.True(await EventuallyAsync(() => Rows("SELECT * FROM DeviceOnline").Count > 0));
         }
 
         [Fact]
@@ -171,16 +180,25 @@ namespace VelraTro.Security.Hardware.Acrel.Tests
         }
 
         [Fact]
-        public async Task ClientReconnectsWhenBrokerRestarts()
+        public async Task ClientReconnectsAndResubscribesWhenBrokerRestarts()
         {
+            // The first connect is made with a caller's token that is cancelled afterwards
+            var client = _host.Services.GetRequiredService<IMQTTClient>();
+            using (var cancellation = new CancellationTokenSource())
+            {
+                Assert.True(await client.PublishAsync("test/first", "{}", cancellation.Token));
+                cancellation.Cancel();
+            }
             await SubscribeAsync("reconnect-1");
-            string clientId = _broker.Connected.Last();
 
             await _broker.Server.StopAsync();
-            int before = _broker.Connected.Count;
+            int before = _broker.Subscribed.Count;
             await _broker.Server.StartAsync();
 
-            Assert.True(await EventuallyAsync(() => _broker.Connected.Skip(before).Contains(clientId)));
+            const string topic = "/gw/acrelHW/AWT100/data/reconnect-1";
+            Assert.True(await EventuallyAsync(() => _broker.Subscribed.Skip(before).Contains(topic)));
+            await _broker.SendAsync(topic, "{\"time\":\"2026-12-13 10:00:00\",\"P\":1}");
+            Assert.True(await EventuallyAsync(() => Rows("SELECT * FROM PowerItem").Count > 0));
         }
 
         [Fact]

@@ -238,11 +238,19 @@ namespace VelraTro.Security.Hardware.Acrel
 
                             _logger.LogWarning("MQTT 连接断开，尝试重连...");
                             // Waits 3 seconds before each reconnect so a broker that is down is
-                            // not retried in a tight loop; the token captured here is the one from
-                            // the first connect.
-                            await Task.Delay(TimeSpan.FromSeconds(3), cancellationToken)
+                            // not retried in a tight loop; only the application's stop cancels it.
+                            await Task.Delay(TimeSpan.FromSeconds(3), _appLifetime.ApplicationStopping)
                                      .ConfigureAwait(false);
-                            await ConnectAsync(cancellationToken).ConfigureAwait(false);
+                            await ConnectAsync(_appLifetime.ApplicationStopping).ConfigureAwait(false);
+
+                            // The session is clean, so the broker has dropped every subscription;
+                            // each subscribed topic is subscribed again on the new connection.
+                            foreach (string topic in _subscribes.Keys)
+                            {
+                                await _client.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
+                                    .WithTopicFilter(f => f.WithTopic(topic)).Build(), _appLifetime.ApplicationStopping)
+                                    .ConfigureAwait(false);
+                            }
                         };
 
                         // 配置连接成功事件处理

@@ -44,52 +44,80 @@ namespace VelraTro.Security.Hardware.Acrel.Services
 
             _logger.LogInformation("开始发起对电箱：{0}，的消息订阅", channel);
 
-            // The async lambda becomes an Action, so its task is never awaited and an error thrown
-            // by SetDeviceOnlineAsync does not reach the logger.
+            // The async lambda becomes an Action, so its task is never awaited; each one logs its own
+            // errors, as one that escaped would end the process.
             await _client.SubscribeAsync<LoginResponse>(lognTopicName,
                 async (LoginResponse result) =>
                 {
                     // The time the device reports is used rather than the time the message
                     // arrived.
-                    await SetDeviceOnlineAsync(new DeviceOnlineRequest
+                    try
                     {
-                        Channel = channel,
-                        Time = result.Time,
-                        Type = DeviceType.PowerSwitch
-                    });
+                        await SetDeviceOnlineAsync(new DeviceOnlineRequest
+                        {
+                            Channel = channel,
+                            Time = result.Time,
+                            Type = DeviceType.PowerSwitch
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "电箱：{0}，的消息处理失败", channel);
+                    }
                 });
 
             await _client.SubscribeAsync<TimeResponse>(timelognTopicName,
                 async result =>
                 {
-                    await SetDeviceOnlineAsync(new DeviceOnlineRequest
+                    try
                     {
-                        Channel = channel,
-                        Time = result.Time,
-                        Type = DeviceType.PowerSwitch
-                    });
+                        await SetDeviceOnlineAsync(new DeviceOnlineRequest
+                        {
+                            Channel = channel,
+                            Time = result.Time,
+                            Type = DeviceType.PowerSwitch
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "电箱：{0}，的消息处理失败", channel);
+                    }
                 });
 
             await _client.SubscribeAsync<HeartBeatResponse>(heartBeatTopicName,
                 async result =>
                 {
-                    await SetDeviceOnlineAsync(new DeviceOnlineRequest
+                    try
                     {
-                        Channel = channel,
-                        Time = result.Time,
-                        Type = DeviceType.PowerSwitch
-                    });
+                        await SetDeviceOnlineAsync(new DeviceOnlineRequest
+                        {
+                            Channel = channel,
+                            Time = result.Time,
+                            Type = DeviceType.PowerSwitch
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "电箱：{0}，的消息处理失败", channel);
+                    }
                 });
 
             await _client.SubscribeAsync<DataResponse>(dataTopicName,
                 async result =>
                 {
-                    // Uses the DataResponse to PowerItem map, which changes leakage into amps.
-                    var item = ConvertHelper.Convert<PowerItem>(result);
-                    // The channel comes from the subscribed topic, not from the message body.
-                    item.Channel = channel;
+                    try
+                    {
+                        // Uses the DataResponse to PowerItem map, which changes leakage into amps.
+                        var item = ConvertHelper.Convert<PowerItem>(result);
+                        // The channel comes from the subscribed topic, not from the message body.
+                        item.Channel = channel;
 
-                    await WriteAsync(item);
+                        await WriteAsync(item);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "电箱：{0}，的消息处理失败", channel);
+                    }
                 });
         }
     }
