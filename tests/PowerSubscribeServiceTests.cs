@@ -119,7 +119,7 @@ namespace VelraTro.Security.Hardware.Acrel.Tests
             var row = Assert.Single(Rows(sql));
             Assert.Equal(new object[] { "data-1", 0.25, 1200.5, "2026-12-13 10:00:00" }, row);
 
-            // A write that fails is logged, and the messages after it are still handled
+            // A write that fails does not end the process: the message after it is still handled
             Rows("DROP TABLE PowerItem");
             await _broker.SendAsync("/gw/acrelHW/AWT100/data/data-1", "{\"time\":\"2026-12-13 10:01:00\",\"P\":1}");
             await _broker.SendAsync("/gw/acrelHW/AWT100/login/data-1", "{\"time\":\"2026-12-13 10:01:00\"}");
