@@ -37,8 +37,8 @@ namespace VelraTro.Security.Hardware.Acrel.Services
         /// </summary>
         protected override async Task SubscribeDeviceAsync(string channel)
         {
-            string lognTopicName = string.Format(TOPIC_NAME_FORMAT, "login", channel);
-            string timelognTopicName = string.Format(TOPIC_NAME_FORMAT, "time", channel);
+            string loginTopicName = string.Format(TOPIC_NAME_FORMAT, "login", channel);
+            string timeTopicName = string.Format(TOPIC_NAME_FORMAT, "time", channel);
             string dataTopicName = string.Format(TOPIC_NAME_FORMAT, "data", channel);
             string heartBeatTopicName = string.Format(TOPIC_NAME_FORMAT, "heart", channel);
 
@@ -46,7 +46,7 @@ namespace VelraTro.Security.Hardware.Acrel.Services
 
             // The async lambda becomes an Action, so its task is never awaited; each one logs its own
             // errors, as one that escaped would end the process.
-            await _client.SubscribeAsync<LoginResponse>(lognTopicName,
+            await _client.SubscribeAsync<LoginResponse>(loginTopicName,
                 async (LoginResponse result) =>
                 {
                     // The time the device reports is used rather than the time the message
@@ -66,7 +66,7 @@ namespace VelraTro.Security.Hardware.Acrel.Services
                     }
                 });
 
-            await _client.SubscribeAsync<TimeResponse>(timelognTopicName,
+            await _client.SubscribeAsync<TimeResponse>(timeTopicName,
                 async result =>
                 {
                     try
