@@ -322,7 +322,7 @@ namespace VelraTro.Security.Hardware.Acrel
             await ConnectAsync().ConfigureAwait(false);
 
             // 线程安全的订阅注册
-            _subscribes.AddOrUpdate(topic, callback, (_, existing) => existing += callback);
+            _subscribes.AddOrUpdate(topic, callback, (_, existing) => existing + callback);
 
             var subscribeOptions = new MqttClientSubscribeOptionsBuilder()
                 .WithTopicFilter(f => f.WithTopic(topic))

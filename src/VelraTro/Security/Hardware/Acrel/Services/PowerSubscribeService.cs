@@ -20,7 +20,7 @@ namespace VelraTro.Security.Hardware.Acrel.Services
         /// "/gw/acrelHW/AWT100/data/42".
         /// </summary>
         private const string TOPIC_NAME_FORMAT = "/gw/acrelHW/AWT100/{0}/{1}";
-        private readonly ILogger _logger = default;
+        private readonly ILogger _logger;
 
         public PowerSubscribeService(IServiceProvider provider, IMQTTClient client,
             ILogger<PowerSubscribeService> logger) : base(provider)
@@ -47,7 +47,7 @@ namespace VelraTro.Security.Hardware.Acrel.Services
             // The async lambda becomes an Action, so its task is never awaited; each one logs its own
             // errors, as one that escaped would end the process.
             await _client.SubscribeAsync<LoginResponse>(loginTopicName,
-                async (LoginResponse result) =>
+                async result =>
                 {
                     // The time the device reports is used rather than the time the message
                     // arrived.
