@@ -2,7 +2,6 @@ using AutoMapper;
 using VelraTro.AutoMapper;
 using VelraTro.Security.Hardware.Acrel.Response;
 using VelraTro.Security.Model;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Microsoft.Extensions.DependencyInjection
 {

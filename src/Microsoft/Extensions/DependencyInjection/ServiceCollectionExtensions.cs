@@ -5,7 +5,6 @@ using System.Reflection;
 using VelraTro.Model;
 using VelraTro.Security.Hardware.Acrel;
 using MQTTnet;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
