@@ -209,7 +209,7 @@ namespace VelraTro.Security.Hardware.Acrel
                 _logger.LogError(ex, "资源释放异常");
             }
 
-            // No finalizer is shown, so this call has no effect here.
+            // The class has no finalizer, so this call has no effect.
             GC.SuppressFinalize(this);
         }
 
